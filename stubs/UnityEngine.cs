@@ -209,13 +209,13 @@ namespace UnityEngine
     {
         public const float DeltaTime = 1f / 60f;
         internal static readonly List<GameObject> Objects = new List<GameObject>();
-        private static List<(MonoBehaviour owner, IEnumerator routine)> s_coroutines = new List<(MonoBehaviour, IEnumerator)>();
+        private static List<(MonoBehaviour owner, IEnumerator routine)> m_coroutines = new List<(MonoBehaviour, IEnumerator)>();
 
         internal static void Resume(MonoBehaviour owner, IEnumerator routine)
         {
             if (owner != null && routine.MoveNext())
             {
-                s_coroutines.Add((owner, routine));
+                m_coroutines.Add((owner, routine));
             }
         }
 
@@ -236,8 +236,8 @@ namespace UnityEngine
                         }
                     }
                 }
-                var waiting = s_coroutines;
-                s_coroutines = new List<(MonoBehaviour, IEnumerator)>();
+                var waiting = m_coroutines;
+                m_coroutines = new List<(MonoBehaviour, IEnumerator)>();
                 foreach (var (owner, routine) in waiting)
                 {
                     Resume(owner, routine);
@@ -254,7 +254,7 @@ namespace UnityEngine
             {
                 Object.Destroy(gameObject);
             }
-            s_coroutines.Clear();
+            m_coroutines.Clear();
         }
     }
 
