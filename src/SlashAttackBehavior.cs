@@ -70,7 +70,7 @@ namespace SpiritBlade
                 dmgStat = owner.stats.GetStatValue(PlayerStats.StatType.Damage);
             }
 
-            target.healthHaver.ApplyDamage(Damage * dmgStat, dir, "Tails", CoreDamageTypes.None, DamageCategory.Normal);
+            target.healthHaver.ApplyDamage(Damage * dmgStat, dir, SpiritBladeItem.ItemName, CoreDamageTypes.None, DamageCategory.Normal);
         }
 
         public override float GetMaxRange()

@@ -37,7 +37,7 @@ namespace SpiritBlade
             }
             catch (Exception e)
             {
-                Log("Tails failed to load: " + e, "#FF5555");
+                Log(NAME + " failed to load: " + e, "#FF5555");
             }
         }
 
@@ -54,7 +54,7 @@ namespace SpiritBlade
             }
             catch (Exception e)
             {
-                Log("Tails failed to load: " + e, "#FF5555");
+                Log(NAME + " failed to load: " + e, "#FF5555");
             }
         }
 
